@@ -8,13 +8,13 @@ using AndroidX.RecyclerView.Widget;
 using DCAndroidPort.Adapters;
 using DCAndroidPort.Contracts;
 using DCAndroidPort.DataLayer;
-using DCAndroidPort.Factory;
 using DCAndroidPort.Fragments;
 using DCAndroidPort.Models;
 using DCAndroidPort.Utilities;
 using Android.Views;
 using System;
 using System.Threading.Tasks;
+using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
 namespace DCAndroidPort.Activities;
 

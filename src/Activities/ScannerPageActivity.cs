@@ -30,8 +30,6 @@ using static Android.Content.PM.ConfigChanges;
 using AndroidX.Fragment.App;
 using DCAndroidPort.CustomControls;
 using Android.Views;
-using Javax;
-using Javax.Crypto;
 using Uri = Android.Net.Uri;
 
 #pragma warning disable 0618
@@ -1345,7 +1343,7 @@ public class ScannerPageActivity : FilesScanner, View.IOnClickListener
         {
             var total_count = DupeFilesList.Count(x => x.CheckedState);
 
-            if (DCAndroidPort.DataLayer.CommonPageData.FilesDeletionPromptPreference == DCAndroidPort.DataLayer.CommonPageData.FilesDeletionPromptPreferenceType.Enabled && total_count > 0)
+            if (DCAndroidPort.DataLayer.CommonPageData.FilesDeletionPromptPreference == DCAndroidPort.DataLayer.CommonPageData.FilesDeletionPrompt.Enabled && total_count > 0)
             {
                 var deleteConfirmationTitle = Resources.GetText(Resource.String.delete_confirmation_title);
                 var deleteConfirmationMsg = Resources.GetText(Resource.String.delete_confirm_msg);
@@ -1732,7 +1730,7 @@ public class ScannerPageActivity : FilesScanner, View.IOnClickListener
                 percentageProgressIndicator.SetProgress(0);
             });
 
-            if (DCAndroidPort.DataLayer.CommonPageData.SelectedScanType == DCAndroidPort.DataLayer.CommonPageData.ScanType.Images
+            if (DCAndroidPort.DataLayer.CommonPageData.SelectedScanType == DCAndroidPort.DataLayer.CommonPageData.ScanType.ImageScan
                 && DCAndroidPort.DataLayer.CommonPageData.DuplicateScanAlgorithmType == DCAndroidPort.DataLayer.CommonPageData.ScanAlgorithmType.SameAppearanceAlgo)
             {
                 this.ShowPathPercentProgress();
@@ -1753,7 +1751,7 @@ public class ScannerPageActivity : FilesScanner, View.IOnClickListener
                     await this.ProcessLongBasedGroups();
                     break;
                 case ScanAlgorithmType.SameAppearanceAlgo:
-                    if (DCAndroidPort.DataLayer.CommonPageData.SelectedScanType == DCAndroidPort.DataLayer.CommonPageData.ScanType.Images)
+                    if (DCAndroidPort.DataLayer.CommonPageData.SelectedScanType == DCAndroidPort.DataLayer.CommonPageData.ScanType.ImageScan)
                     {
                         await this.ProcessSimilarImageFiles(totalFilePaths, pathPercentProgressHandler);
                     }

@@ -200,13 +200,13 @@ namespace DCAndroidPort.Activities
         {
             SettingsOptionsModel item = settingsOptionsAdapter?.GetItem(0);
             if (item != null)
-                item.SettingImage = CommonPageData.DuplicatesAutoSelectionPreference == CommonPageData.DuplicatesAutoSelection.Off ? Resource.Drawable.ic_toggle_off : Resource.Drawable.ic_toggle_on;
+                item.SettingImage = CommonPageData.DuplicatesAutoSelectionPreference == CommonPageData.DuplicatesAutoSelection.Disabled ? Resource.Drawable.ic_toggle_off : Resource.Drawable.ic_toggle_on;
         }
         private void LoadDeletionPromptPreference()
         {
             SettingsOptionsModel item = settingsOptionsAdapter?.GetItem(1);
             if (item != null)
-                item.SettingImage = CommonPageData.FilesDeletionPromptPreference == CommonPageData.FilesDeletionPrompt.Off ? Resource.Drawable.ic_toggle_off : Resource.Drawable.ic_toggle_on;
+                item.SettingImage = CommonPageData.FilesDeletionPromptPreference == CommonPageData.FilesDeletionPrompt.Disabled ? Resource.Drawable.ic_toggle_off : Resource.Drawable.ic_toggle_on;
         }
         private void LoadScanLocationPreferences()
         {
@@ -282,13 +282,13 @@ namespace DCAndroidPort.Activities
         {
             item.SettingImage = item.SettingImage == Resource.Drawable.ic_toggle_off ? Resource.Drawable.ic_toggle_on : Resource.Drawable.ic_toggle_off;
             settingsOptionsAdapter.NotifyItemChanged(changedItemIndex);
-            CommonPageData.DuplicatesAutoSelectionPreference = item.SettingImage == Resource.Drawable.ic_toggle_off ? CommonPageData.DuplicatesAutoSelection.Off : CommonPageData.DuplicatesAutoSelection.On;
+            CommonPageData.DuplicatesAutoSelectionPreference = item.SettingImage == Resource.Drawable.ic_toggle_off ? CommonPageData.DuplicatesAutoSelection.Disabled : CommonPageData.DuplicatesAutoSelection.Enabled;
         }
         private void DeletionPromptPreference_CheckedChange(SettingsOptionsModel item, int changedItemIndex)
         {
             item.SettingImage = item.SettingImage == Resource.Drawable.ic_toggle_off ? Resource.Drawable.ic_toggle_on : Resource.Drawable.ic_toggle_off;
             settingsOptionsAdapter.NotifyItemChanged(changedItemIndex);
-            CommonPageData.FilesDeletionPromptPreference = item.SettingImage == Resource.Drawable.ic_toggle_off ? CommonPageData.FilesDeletionPrompt.Off : CommonPageData.FilesDeletionPrompt.On;
+            CommonPageData.FilesDeletionPromptPreference = item.SettingImage == Resource.Drawable.ic_toggle_off ? CommonPageData.FilesDeletionPrompt.Disabled : CommonPageData.FilesDeletionPrompt.Enabled;
         }
 
         private void ScanLocationOptionsDialog_ItemClick(object sender, object e)
@@ -298,7 +298,7 @@ namespace DCAndroidPort.Activities
             {
                 if (CommonPageData.IsAnyLicensePurchased)
                 {
-                    if ((!IsSDCardPresent && item.Id == (int)CommonPageData.StorageSelection.SDCardStorage) || (!IsSDCardPresent && item.Id == (int)CommonPageData.StorageSelection.AppExternalStorage))
+                    if ((!IsSDCardPresent && item.Id == (int)CommonPageData.StorageSelection.ExternalSDCardStorage) || (!IsSDCardPresent && item.Id == (int)CommonPageData.StorageSelection.InternalPlusSDCard))
                     {
                         CommonPageData.StorageSelected = CommonPageData.StorageSelection.InternalStorage;
                         string title = Resources.GetText(Resource.String.msg_sd_card_not_found);
@@ -329,7 +329,7 @@ namespace DCAndroidPort.Activities
                     CommonPageData.DuplicateScanAlgorithmType = (CommonPageData.ScanAlgorithmType)item.Id;
                     settingsOptionsAdapter.SettingsOptionsList[3].OptionTitle = item.OptionTitle;
                     settingsOptionsAdapter.NotifyItemChanged(3);
-                    if (item.Id == (int)CommonPageData.ScanAlgorithmType.SimilarImageAlgo) 
+                    if (item.Id == (int)CommonPageData.ScanAlgorithmType.SameAppearanceAlgo) 
                     {
                         ShowSimilarImageWarningIfNeeded();
                     }

@@ -1,9 +1,7 @@
 using Android.Content;
-using Android.Graphics.Drawables;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using Bumptech.Glide;
-using Bumptech.Glide.Load.Resource.Drawable;
 using Bumptech.Glide.Request;
 using DCAndroid.Data.Models;
 using DCAndroidPort.DataLayer;

@@ -5,7 +5,6 @@ using AndroidX.RecyclerView.Widget;
 using AndroidX.ViewPager2.Widget;
 using DCAndroidPort.Models;
 using DCAndroidPort.ViewHolders;
-using Java.Util;
 using System;
 using System.Collections.ObjectModel;
 using AView = Android.Views.View;

@@ -5,7 +5,6 @@ using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using DCAndroidPort.Models;
 using DCAndroidPort.ViewHolders;
-using Java.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,16 +9,12 @@ using DCAndroid.Data.Models;
 using DCAndroidPort.Contracts;
 using DCAndroidPort.DataLayer;
 using DCAndroidPort.Utilities;
-using DCAndroidPort.Utilities.Logging;
 using Java.IO;
 using Newtonsoft.Json;
 using Serilog;
-using DCAndroidPort.Views;
 using Xamarin.Essentials;
 using System;
-using DCAndroid.Data.Local;
 using static AndroidX.RecyclerView.Widget.RecyclerView;
-using static Java.Util.Jar.Attributes;
 using AndroidX.Fragment.App;
 using Uri = Android.Net.Uri;
 using System.Linq;
@@ -110,7 +106,7 @@ namespace DCAndroidPort.ContractImplementations
         private IList<ProductDetails> queriedProductDetails = new List<ProductDetails>();
 
         // --- Events ---
-        public event EventHandler<(BillingClient?, string?)>? BillingServiceConnnected;
+        public event EventHandler<(BillingClient? connection, string? productType)>? BillingServiceConnnected;
         public event EventHandler<IList<ProductDetails>>? ProductDetailsLoaded;
         public event EventHandler<BillingResult>? TransactionCompleted;
 

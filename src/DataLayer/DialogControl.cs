@@ -1,21 +1,13 @@
-using Google.Android.Material.Dialog;
 using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Runtime;
-using Java.Interop;
 using DCAndroidPort.Activities;
-using Java.Util.Logging;
 using AndroidX.AppCompat.App;
-using AndroidX.Core.Content;
 using Android.Graphics;
 using DCAndroid.Data.Models;
-using Android.Graphics.Drawables;
-using Android.Database;
-using static Android.InputMethodServices.Keyboard;
 using Android.BillingClient.Api;
-using Android.Opengl;
 
 
 

@@ -6,7 +6,6 @@ using AndroidX.RecyclerView.Widget;
 using DCAndroidPort.Adapters;
 using DCAndroidPort.Models;
 using Google.Android.Material.BottomSheet;
-using Google.Android.Material.Card;
 using System;
 using System.Collections.Generic;
 

@@ -18,7 +18,8 @@ internal class DuplicatesGroupingBySameSizeService : IDuplicatesGroupingService<
     {
         // No ordering is applied, so groups and their members come out in input order, minus
         // repeats. An empty input yields no groups.
-        return fileContentModels.Distinct(new FileContentModelComparer()).GroupBy(x => x.Size);
+        return fileContentModels.Distinct(new FileContentModelComparer()).GroupBy(x => x.Size)
+            .Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsByCreatedDateNewFirst(
@@ -28,14 +29,14 @@ internal class DuplicatesGroupingBySameSizeService : IDuplicatesGroupingService<
         // survives. Here it is the newest. GroupBy keeps both the group order and the member order
         // of the sorted sequence.
         return fileContentModels.OrderByDescending(x => x.CreatedDateStamp)
-            .Distinct(new FileContentModelComparer()).GroupBy(x => x.Size);
+            .Distinct(new FileContentModelComparer()).GroupBy(x => x.Size).Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsByCreatedDateOldFirst(
         IEnumerable<DuplicateItemModel> fileContentModels)
     {
         return fileContentModels.OrderBy(x => x.CreatedDateStamp).Distinct(new FileContentModelComparer())
-            .GroupBy(x => x.Size);
+            .GroupBy(x => x.Size).Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsByName(
@@ -43,14 +44,15 @@ internal class DuplicatesGroupingBySameSizeService : IDuplicatesGroupingService<
     {
         // Ordinal or culture ordering follows the default string comparer. A null Name makes the
         // comparison treat it as smallest.
-        return fileContentModels.OrderBy(x => x.Name).Distinct(new FileContentModelComparer()).GroupBy(x => x.Size);
+        return fileContentModels.OrderBy(x => x.Name).Distinct(new FileContentModelComparer()).GroupBy(x => x.Size)
+            .Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsByNameDescending(
         IEnumerable<DuplicateItemModel> fileContentModels)
     {
         return fileContentModels.OrderByDescending(x => x.Name).Distinct(new FileContentModelComparer())
-            .GroupBy(x => x.Size);
+            .GroupBy(x => x.Size).Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsByNameLength(
@@ -58,14 +60,14 @@ internal class DuplicatesGroupingBySameSizeService : IDuplicatesGroupingService<
     {
         // A null Name throws here when the query is enumerated, not when this method is called.
         return fileContentModels.OrderBy(x => x.Name.Length).Distinct(new FileContentModelComparer())
-            .GroupBy(x => x.Size);
+            .GroupBy(x => x.Size).Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsByNameLengthDescending(
         IEnumerable<DuplicateItemModel> fileContentModels)
     {
         return fileContentModels.OrderByDescending(x => x.Name.Length).Distinct(new FileContentModelComparer())
-            .GroupBy(x => x.Size);
+            .GroupBy(x => x.Size).Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsByPath(
@@ -73,14 +75,14 @@ internal class DuplicatesGroupingBySameSizeService : IDuplicatesGroupingService<
     {
         // Despite the name, this orders by path length and not by path text.
         return fileContentModels.OrderBy(x => x.Path.Length).Distinct(new FileContentModelComparer())
-            .GroupBy(x => x.Size);
+            .GroupBy(x => x.Size).Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsByPathDescending(
         IEnumerable<DuplicateItemModel> fileContentModels)
     {
         return fileContentModels.OrderByDescending(x => x.Path.Length).Distinct(new FileContentModelComparer())
-            .GroupBy(x => x.Size);
+            .GroupBy(x => x.Size).Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsBySize(
@@ -88,14 +90,15 @@ internal class DuplicatesGroupingBySameSizeService : IDuplicatesGroupingService<
     {
         // Since groups are keyed by size, sorting by size only orders the groups. Members within a
         // group keep their input order because OrderBy is stable.
-        return fileContentModels.OrderBy(x => x.Size).Distinct(new FileContentModelComparer()).GroupBy(x => x.Size);
+        return fileContentModels.OrderBy(x => x.Size).Distinct(new FileContentModelComparer()).GroupBy(x => x.Size)
+            .Where(g => g.Count() > 1);
     }
 
     public IEnumerable<IGrouping<long, DuplicateItemModel>> GetSortedGroupsBySizeDescending(
         IEnumerable<DuplicateItemModel> fileContentModels)
     {
         return fileContentModels.OrderByDescending(x => x.Size).Distinct(new FileContentModelComparer())
-            .GroupBy(x => x.Size);
+            .GroupBy(x => x.Size).Where(g => g.Count() > 1);
     }
 
     public DuplicatesGroupingBySameSizeService()

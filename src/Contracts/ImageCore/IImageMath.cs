@@ -4,7 +4,7 @@ namespace DCAndroidPort.Contracts.ImageCore
 {
     internal interface IImageMath
     {
-        (double Mean, double Variance, double TitlesDelta, double AntTiltDelta, double AntTiltSizeByVar) GetFiCorRegDeltaPrecision(SKBitmap gray, int windowSize = 10);
+        (double TL, double TR, double Centre, double BL, double BR) GetFiCorRegDeltaPrecision(SKBitmap gray, int windowSize = 10);
         double GetMpointDelta(SKBitmap gray);
         double[] GetCoeffsDCT1D(double[] data);
         double GetArkSPDelta(SKBitmap gray);

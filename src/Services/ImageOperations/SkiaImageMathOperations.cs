@@ -56,7 +56,7 @@ internal class SkiaImageMathOperations : IImageMath
     /// Windows shrink to the image size, so a 4x4 image with windowSize 10 averages all 16 pixels
     /// five times.
     /// </summary>
-    public unsafe (double idl, double cdl, double crl, double bdl, double bdr) GetFiCorRegDeltaPrecision(
+    public unsafe (double TL, double TR, double Centre, double BL, double BR) GetFiCorRegDeltaPrecision(
         SKBitmap gray, int windowSize = 10)
     {
         // Average region using pointer arithmetic (unsafe)

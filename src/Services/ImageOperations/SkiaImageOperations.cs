@@ -160,7 +160,7 @@ namespace DCAndroidPort.Services.ImageOperations
         /// ordered by pixel count. Each entry holds the bucket's mean colour and its share of the
         /// counted pixels.
         /// </summary>
-        public IReadOnlyList<(SKColor color, float fraction)> GetDomColors(SKBitmap bitmap, int colorCount = 5, int targetWidth = 200, int quantBits = 4, byte alphaThreshold = 8)
+        public IReadOnlyList<(SKColor Color, float Percent)> GetDomColors(SKBitmap bitmap, int colorCount = 5, int targetWidth = 200, int quantBits = 4, byte alphaThreshold = 8)
         {
             if (bitmap == null) throw new ArgumentNullException(nameof(bitmap));
             if (colorCount <= 0) return Array.Empty<(SKColor, float)>();
