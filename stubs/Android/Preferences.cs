@@ -22,7 +22,7 @@ namespace Android.Content
         bool Commit();
     }
 
-    /// <summary>The SharedPreferences of the phone: one object per file, <c>Phone.DataDir/shared_prefs/&lt;name&gt;.xml</c>.</summary>
+    /// <summary>The SharedPreferences of the phone: one object per name, in the file <c>Phone.DataDir/shared_prefs/&lt;name&gt;.xml</c>.</summary>
     public static class FilePreferences
     {
         static readonly Dictionary<string, FileSharedPreferences> open = new Dictionary<string, FileSharedPreferences>();
@@ -31,11 +31,10 @@ namespace Android.Content
 
         internal static FileSharedPreferences Open(string name)
         {
-            var path = Path.Combine(Phone.DataDir, "shared_prefs", name + ".xml");
             lock (open)
             {
-                if (!open.TryGetValue(path, out var preferences))
-                    open[path] = preferences = new FileSharedPreferences(path);
+                if (!open.TryGetValue(name, out var preferences))
+                    open[name] = preferences = new FileSharedPreferences(name);
                 return preferences;
             }
         }
@@ -44,14 +43,17 @@ namespace Android.Content
     /// <summary>Values are read from the file (again when it changed on disk); every Apply or Commit writes it at once, in call order.</summary>
     internal class FileSharedPreferences : ISharedPreferences
     {
-        readonly string path;
+        readonly string name;
         Dictionary<string, object> values = new Dictionary<string, object>();
-        (bool, DateTime, long) loadedStamp;
+        (string, bool, DateTime, long) loadedStamp;
 
-        internal FileSharedPreferences(string path)
+        internal FileSharedPreferences(string name)
         {
-            this.path = path;
+            this.name = name;
         }
+
+        /// <summary>Found in the phone's data folder at each use, so a handle stays valid when the phone is started on another folder.</summary>
+        string path => Path.Combine(Phone.DataDir, "shared_prefs", name + ".xml");
 
         public string GetString(string key, string defValue)
         {
@@ -73,7 +75,7 @@ namespace Android.Content
             if (stamp == loadedStamp)
                 return values;
             values = new Dictionary<string, object>();
-            if (stamp.Item1)
+            if (stamp.Item2)
             {
                 foreach (var entry in XDocument.Load(path).Root.Elements())
                 {
@@ -85,10 +87,10 @@ namespace Android.Content
             return values;
         }
 
-        (bool, DateTime, long) Stamp()
+        (string, bool, DateTime, long) Stamp()
         {
             var info = new FileInfo(path);
-            return info.Exists ? (true, info.LastWriteTimeUtc, info.Length) : (false, default, 0);
+            return info.Exists ? (path, true, info.LastWriteTimeUtc, info.Length) : (path, false, default, 0);
         }
 
         void Write(Dictionary<string, object> changes)
