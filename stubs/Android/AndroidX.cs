@@ -71,18 +71,15 @@ namespace AndroidX.RecyclerView.Widget
         public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public LayoutManager GetLayoutManager() => layoutManager;
-        LayoutManager layoutManager;
-        public void SetLayoutManager(LayoutManager layout) => layoutManager = layout;
-
-        public Adapter GetAdapter() => adapter;
+        public void SetLayoutManager(LayoutManager layout) { }
 
         public void SetAdapter(Adapter newAdapter)
         {
             adapter?.Views.Remove(this);
             adapter = newAdapter;
             adapter?.Views.Add(this);
-            Refresh();
+            // As on Android, the items are bound on the next layout pass, after the caller's code has run.
+            if (Android.Phone.IsRunning) Android.Phone.Post(Refresh); else Refresh();
         }
 
         /// <summary>The holders of the items now shown, item N at index N.</summary>
@@ -124,7 +121,6 @@ namespace AndroidX.RecyclerView.Widget
             public void NotifyItemChanged(int position) => Changed();
             public void NotifyItemInserted(int position) => Changed();
             public void NotifyItemRemoved(int position) => Changed();
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -133,8 +129,6 @@ namespace AndroidX.RecyclerView.Widget
 
             public View ItemView { get; }
             public int AdapterPosition { get; internal set; } = -1;
-            public int BindingAdapterPosition => AdapterPosition;
-            public int LayoutPosition => AdapterPosition;
         }
 
         public abstract class LayoutManager : Java.Lang.Object
@@ -262,9 +256,8 @@ namespace Google.Android.Material.BottomSheet
     public class BottomSheetBehavior : Java.Lang.Object
     {
         public const int StateExpanded = 3;
-        public const int StateCollapsed = 4;
 
-        public int State { get; set; } = StateCollapsed;
+        public int State { get; set; }
 
         public static BottomSheetBehavior From(View view) => new BottomSheetBehavior();
     }

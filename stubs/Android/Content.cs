@@ -10,8 +10,6 @@ namespace Android.Content
         GrantWriteUriPermission = 0x2,
         GrantPersistableUriPermission = 0x40,
         NewTask = 0x10000000,
-        ClearTask = 0x8000,
-        ClearTop = 0x4000000,
     }
 
     public class Context : Java.Lang.Object
@@ -20,7 +18,6 @@ namespace Android.Content
 
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Instance;
         public string PackageName => Android.Runtime.Manifest.PackageName;
-        public Context ApplicationContext => Android.App.Application.Context;
         public ContentResolver ContentResolver { get; } = new ContentResolver();
 
         public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => FilePreferences.Get(name);
@@ -65,17 +62,16 @@ namespace Android.Content
         public Type Component { get; }
         public Android.Net.Uri Data { get; set; }
         public string Type { get; set; }
-        public ActivityFlags Flags { get; private set; }
-        public List<string> Categories { get; } = new List<string>();
+        ActivityFlags flags;
 
         public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value : null;
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent SetFlags(ActivityFlags flags) { this.flags = flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) { this.flags |= flags; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
-        public Intent AddCategory(string category) { Categories.Add(category); return this; }
+        public Intent AddCategory(string category) => this;
     }
 
     public interface IDialogInterface

@@ -81,7 +81,8 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>Runtime permissions: granted from Android 11 on (the app asks for all-files access there instead);
-    /// on Android 10 and older denied until asked, and a grant is kept in the data folder as Android keeps it.</summary>
+    /// on Android 10 and older denied until asked, then allowed by the phone's user (printed as a system line), and a grant is
+    /// kept in the data folder as Android keeps it.</summary>
     public static class Permissions
     {
         public abstract class BasePermission
@@ -114,6 +115,7 @@ namespace Xamarin.Essentials
             {
                 Directory.CreateDirectory(Phone.DataDir);
                 File.AppendAllLines(GrantsFile, new[] { new TPermission().Name });
+                Phone.Print("system: " + new TPermission().Name + " granted");
             }
             return PermissionStatus.Granted;
         }

@@ -16,8 +16,8 @@ namespace Android.Graphics
 
     public class Paint : Java.Lang.Object
     {
-        public enum Cap { Butt, Round, Square }
-        public enum Style { Fill, Stroke, FillAndStroke }
+        public enum Cap { Round = 1 }
+        public enum Style { Stroke = 1 }
 
         public Paint(PaintFlags flags) { Flags = flags; }
 

@@ -10,7 +10,9 @@ namespace Android
         public static string SdCardDir { get; set; }
         public static string UsbDir { get; set; }
         public static int AndroidVersion { get; set; } = 13;
-        public static string SdCardUuid => "1A2B-3C4D";
+        /// <summary>The SD card's volume id. On Android the card is /storage/&lt;uuid&gt;, so its app files folder split at '/' has
+        /// the uuid at index 2; here the card is any folder, so its uuid is what that index holds for the card's files folder.</summary>
+        public static string SdCardUuid => SdCardDir == null ? null : Path.Combine(SdCardDir, "Android").Split('/')[2];
         /// <summary>The all-files-access grant, kept in the data folder as Android keeps it across restarts.</summary>
         public static bool AllFilesAccess
         {

@@ -7,12 +7,12 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum SystemUiFlags { Visible = 0, LowProfile = 1, HideNavigation = 2, Fullscreen = 4, LayoutStable = 256, LayoutHideNavigation = 512, LayoutFullscreen = 1024, Immersive = 2048, ImmersiveSticky = 4096 }
+    public enum SystemUiFlags { HideNavigation = 2, Fullscreen = 4, LayoutHideNavigation = 512, LayoutFullscreen = 1024, ImmersiveSticky = 4096 }
 
     [Flags]
-    public enum StatusBarVisibility { Visible = 0 }
+    public enum StatusBarVisibility { }
 
-    public enum KeyEventActions { Down = 0, Up = 1 }
+    public enum KeyEventActions { Down = 0 }
 
     public enum Keycode { Enter = 66 }
 
@@ -82,7 +82,6 @@ namespace Android.Views
         public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public IReadOnlyList<View> Children => children;
-        public int ChildCount => children.Count;
 
         public virtual void AddView(View child)
         {
@@ -146,7 +145,7 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction { ImeNull = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
+    public enum ImeAction { Go = 2, Send = 4, Done = 6 }
 }
 
 namespace Android.Util
