@@ -139,6 +139,7 @@ namespace Android
             var pending = ActivityStack.Pending ?? throw new InvalidOperationException("no picker is open");
             if (pending.Intent.Action == ActivityStack.ActionManageAllFiles) throw new InvalidOperationException("answer allow or deny");
             var full = System.IO.Path.GetFullPath(path);
+            if (Android.Provider.ExternalStorageDocuments.DocumentIdOf(full) == null) throw new InvalidOperationException(path + " is on no storage volume of the phone");
             if (pending.Intent.Action == Intent.ActionCreateDocument) Directory.CreateDirectory(System.IO.Path.GetDirectoryName(full));
             var uri = pending.Intent.Action == Intent.ActionOpenDocumentTree
                 ? Android.Provider.ExternalStorageDocuments.TreeUriOf(full)
@@ -146,7 +147,7 @@ namespace Android
             ActivityStack.Answer(Result.Ok, new Intent().SetData(uri));
         }
 
-        /// <summary>The view tree the user sees: the top dialog's, else the top activity's.</summary>
+        /// <summary>The view tree that takes the user's touches: the top dialog's, else the top activity's.</summary>
         static View Root()
         {
             var dialog = ActivityStack.Dialogs.LastOrDefault();
@@ -156,8 +157,8 @@ namespace Android
 
         static T Find<T>(string id) where T : View
         {
-            var roots = new[] { ActivityStack.Dialogs.LastOrDefault()?.ContentView, ActivityStack.Top?.Window.DecorView }.Where(r => r != null);
-            return roots.SelectMany(Visible).OfType<T>().FirstOrDefault(v => v.Id != -1 && ResourceTable.NameOf(v.Id) == id)
+            // A shown dialog is modal: only its own views take taps.
+            return Visible(Root()).OfType<T>().FirstOrDefault(v => v.Id != -1 && ResourceTable.NameOf(v.Id) == id)
                 ?? throw new InvalidOperationException("no " + id + " on the screen");
         }
 

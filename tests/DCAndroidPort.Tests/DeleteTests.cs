@@ -51,7 +51,7 @@ namespace DCAndroidPort.Tests
             screen = phone.Act("tap dupesRecyclerView " + Row(screen, "+big.jpg"));
             screen = phone.Act("tap DeleteButton");
             Assert.Contains("toast: The selected files were deleted.", screen);
-            Assert.Single(copies.Where(File.Exists));
+            Assert.Single(copies, File.Exists);
             Assert.Contains("title: Enjoying Duplicates Cleaner?", screen);
             Assert.Contains("positive: Rate now", phone.Act("dialog positive"));
             Assert.Contains("system: VIEW market://details?id=dcandroidport.app", phone.Act("dialog positive"));
