@@ -8,7 +8,7 @@ namespace DCAndroidPort.Tests
             using var phone = new TestPhone();
             var screen = phone.Start();
             Assert.Contains("== TutorialActivity ==", screen);
-            Assert.Contains("doneButton Button (disabled)", screen);
+            Assert.Contains("doneButton Button \"Done\" (disabled)", screen);
             Assert.DoesNotContain("arrowLeft", screen);
 
             screen = phone.Do("tap arrowRight");

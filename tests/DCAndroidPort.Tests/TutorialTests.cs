@@ -14,14 +14,14 @@ namespace DCAndroidPort.Tests
                 Assert.True(titles.Add(title), title);
                 Assert.Contains("slideDesc TextView \"", screen);
                 Assert.Contains("slideImage ImageView @", screen);
-                Assert.Equal(i < 11, screen.Contains("doneButton Button (disabled)"));
+                Assert.Equal(i < 11, screen.Contains("doneButton Button \"Done\" (disabled)"));
                 Assert.Equal(i > 0, screen.Contains("arrowLeft ImageView"));
                 if (i < 11) screen = phone.Do("tap arrowRight");
             }
             Assert.DoesNotContain("arrowRight", screen);
 
             screen = phone.Do("tap arrowLeft");
-            Assert.Contains("doneButton Button (disabled)", screen);
+            Assert.Contains("doneButton Button \"Done\" (disabled)", screen);
             phone.Do("tap arrowRight");
 
             screen = phone.Do("tap doneButton");
