@@ -48,7 +48,6 @@ namespace Android.Runtime
         {
             var previous = Top;
             var activity = (Activity)Activator.CreateInstance(intent.Component);
-            activity.Intent = intent;
             Activities.Add(activity);
             activity.PerformCreate();
             if (activity.IsFinishing) return;

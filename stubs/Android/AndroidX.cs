@@ -68,7 +68,6 @@ namespace AndroidX.RecyclerView.Widget
     {
         Adapter adapter;
 
-        public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public void SetLayoutManager(LayoutManager layout) { }
@@ -157,7 +156,6 @@ namespace AndroidX.ViewPager2.Widget
         RecyclerView.Adapter adapter;
         readonly List<OnPageChangeCallback> callbacks = new List<OnPageChangeCallback>();
 
-        public ViewPager2(Context context) : base(context) { }
         public ViewPager2(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public int CurrentItem { get; private set; }
@@ -228,7 +226,6 @@ namespace Google.Android.Material.ProgressIndicator
 {
     public class CircularProgressIndicator : ProgressBar
     {
-        public CircularProgressIndicator(Context context) : base(context) { }
         public CircularProgressIndicator(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
@@ -265,10 +262,8 @@ namespace Google.Android.Material.BottomSheet
 
 namespace Google.Android.Material.Tabs
 {
-    public class TabLayout : FrameLayout
+    public class TabLayout : Java.Lang.Object
     {
-        public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
         public class Tab : Java.Lang.Object
         {
         }

@@ -22,7 +22,7 @@ namespace Android.App
 
     public enum Result { Canceled = 0, Ok = -1 }
 
-    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
+    public enum DialogButtonType { Positive = -1, Negative = -2 }
 
     public class Application : Context
     {
@@ -40,7 +40,6 @@ namespace Android.App
         internal View ContentView;
         Window window;
 
-        public Intent Intent { get; internal set; }
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed { get; internal set; }
         public Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
@@ -137,7 +136,7 @@ namespace Android.App
         internal void Click(DialogButtonType which)
         {
             var (_, handler) = Buttons[which];
-            handler?.Invoke(this, new DialogClickEventArgs((int)which));
+            handler?.Invoke(this, new DialogClickEventArgs());
             Dismiss();
         }
 
@@ -192,8 +191,7 @@ namespace AndroidX.AppCompat.App
 {
     public class ActionBar : Java.Lang.Object
     {
-        public bool IsShowing { get; private set; } = true;
-        public void Hide() => IsShowing = false;
+        public void Hide() { }
     }
 
     public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity

@@ -62,7 +62,6 @@ namespace Android.BillingClient.Api
         public static class SkuType
         {
             public const string Inapp = "inapp";
-            public const string Subs = "subs";
         }
 
         readonly IPurchasesUpdatedListener purchasesListener;

@@ -62,12 +62,11 @@ namespace Android.Content
         public Type Component { get; }
         public Android.Net.Uri Data { get; set; }
         public string Type { get; set; }
-        ActivityFlags flags;
 
         public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value : null;
-        public Intent SetFlags(ActivityFlags flags) { this.flags = flags; return this; }
-        public Intent AddFlags(ActivityFlags flags) { this.flags |= flags; return this; }
+        public Intent SetFlags(ActivityFlags flags) => this;
+        public Intent AddFlags(ActivityFlags flags) => this;
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
@@ -76,7 +75,6 @@ namespace Android.Content
 
     public interface IDialogInterface
     {
-        void Dismiss();
     }
 
     public interface IDialogInterfaceOnShowListener
@@ -86,8 +84,6 @@ namespace Android.Content
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
     }
 }
 
@@ -96,9 +92,9 @@ namespace Android.Content.PM
     [Flags]
     public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
 
-    public enum ScreenOrientation { Unspecified = -1, Portrait = 1 }
+    public enum ScreenOrientation { Portrait = 1 }
 
-    public enum Permission { Denied = -1, Granted = 0 }
+    public enum Permission { }
 }
 
 namespace Android.Content.Res

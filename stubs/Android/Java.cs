@@ -9,10 +9,6 @@ namespace Java.Lang
         {
         }
 
-        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
-        {
-        }
-
         public void Dispose()
         {
         }
@@ -20,9 +16,6 @@ namespace Java.Lang
 
     public class IllegalStateException : System.Exception
     {
-        public IllegalStateException(string message) : base(message)
-        {
-        }
     }
 }
 

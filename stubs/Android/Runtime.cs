@@ -1,7 +1,6 @@
 // Stand-in for the phone platform: the phone runtime (manifest, resources by name, layout inflation, activity stack).
 using System.Reflection;
 using System.Xml.Linq;
-using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
@@ -114,7 +113,6 @@ namespace Android.Runtime
             if (view is TextView textView)
             {
                 textView.Text = ResourceTable.Text((string)element.Attribute(ResourceTable.Android("text"))) ?? "";
-                textView.Hint = ResourceTable.Text((string)element.Attribute(ResourceTable.Android("hint")));
             }
             switch ((string)element.Attribute(ResourceTable.Android("visibility")))
             {

@@ -46,13 +46,11 @@ namespace Android.Views
         public int Width { get; set; }
         public int Height { get; set; }
         public StatusBarVisibility SystemUiVisibility { get; set; }
-        /// <summary>The drawable resource set as background, shown on the phone's screen.</summary>
-        public int BackgroundResource { get; private set; }
 
         public event EventHandler Click;
 
         public void SetOnClickListener(IOnClickListener listener) => clickListener = listener;
-        public void SetBackgroundResource(int resid) => BackgroundResource = resid;
+        public void SetBackgroundResource(int resid) { }
         public void Invalidate() { }
         protected virtual void OnDraw(Android.Graphics.Canvas canvas) { }
 

@@ -13,13 +13,11 @@ namespace Android.Widget
 
     public class LinearLayout : ViewGroup
     {
-        public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class RelativeLayout : ViewGroup
     {
-        public RelativeLayout(Context context) : base(context) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -29,7 +27,6 @@ namespace Android.Widget
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Text { get; set; } = "";
-        public string Hint { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
 
         public override string ScreenText => Text;
@@ -57,7 +54,6 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -69,9 +65,8 @@ namespace Android.Widget
 
     public class ImageView : View
     {
-        public enum ScaleType { CenterInside, FitCenter, CenterCrop }
+        public enum ScaleType { CenterInside, FitCenter }
 
-        public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         /// <summary>What the image view shows: a drawable's name or a file path.</summary>
@@ -83,17 +78,12 @@ namespace Android.Widget
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public int Progress { get; set; }
-        public int Max { get; set; } = 100;
     }
 
     public enum ToastLength { Short = 0, Long = 1 }
