@@ -84,9 +84,12 @@ namespace Android.Runtime
         internal static void ShowDialog(Dialog dialog) => Dialogs.Add(dialog);
         internal static void HideDialog(Dialog dialog) => Dialogs.Remove(dialog);
 
-        /// <summary>Back dismisses a cancelable dialog on top, else finishes the top activity.</summary>
+        /// <summary>Back cancels a waiting system screen or denies a waiting permission request, else dismisses a cancelable
+        /// dialog on top, else finishes the top activity.</summary>
         public static void Back()
         {
+            if (Pending != null) { Answer(Result.Canceled, null); return; }
+            if (Xamarin.Essentials.Permissions.Asking) { Xamarin.Essentials.Permissions.Answer(false); return; }
             var dialog = Dialogs.LastOrDefault();
             if (dialog != null)
             {

@@ -94,7 +94,7 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation { Portrait = 1 }
 
-    public enum Permission { }
+    public enum Permission { Denied = -1, Granted = 0 }
 }
 
 namespace Android.Content.Res

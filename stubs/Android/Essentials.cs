@@ -3,6 +3,7 @@ using Android;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Runtime;
 
 namespace Xamarin.Essentials
 {
@@ -12,9 +13,12 @@ namespace Xamarin.Essentials
         {
         }
 
-        /// <summary>Permission answers come straight from <see cref="Permissions.RequestAsync{TPermission}"/> here, so there is nothing to route.</summary>
+        /// <summary>The activity hands the user's answer on here; it ends the waiting <see cref="Permissions.RequestAsync{TPermission}"/>.</summary>
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
+            var request = Permissions.asking;
+            Permissions.asking = null;
+            request?.SetResult(grantResults.All(r => r == Android.Content.PM.Permission.Granted) ? PermissionStatus.Granted : PermissionStatus.Denied);
         }
     }
 
@@ -81,8 +85,8 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>Runtime permissions: granted from Android 11 on (the app asks for all-files access there instead);
-    /// on Android 10 and older denied until asked, then allowed by the phone's user (printed as a system line), and a grant is
-    /// kept in the data folder as Android keeps it.</summary>
+    /// on Android 10 and older denied until asked, then asked with a system line that waits for the user's allow or deny, and a
+    /// grant is kept in the data folder as Android keeps it.</summary>
     public static class Permissions
     {
         public abstract class BasePermission
@@ -109,15 +113,27 @@ namespace Xamarin.Essentials
             return Task.FromResult(granted ? PermissionStatus.Granted : PermissionStatus.Denied);
         }
 
+        internal static TaskCompletionSource<PermissionStatus> asking;
+
+        /// <summary>True while the system's permission dialog waits for the user's answer.</summary>
+        internal static bool Asking => asking != null;
+
         public static async Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
         {
-            if (await CheckStatusAsync<TPermission>() != PermissionStatus.Granted)
-            {
-                Directory.CreateDirectory(Phone.DataDir);
-                File.AppendAllLines(GrantsFile, new[] { new TPermission().Name });
-                Phone.Print("system: " + new TPermission().Name + " granted");
-            }
-            return PermissionStatus.Granted;
+            if (await CheckStatusAsync<TPermission>() == PermissionStatus.Granted) return PermissionStatus.Granted;
+            asking = new TaskCompletionSource<PermissionStatus>();
+            Phone.Print("system: allow " + Manifest.PackageName + " to access files on the phone? (allow/deny)");
+            return await asking.Task;
+        }
+
+        /// <summary>The user's answer, handed to the top activity's OnRequestPermissionsResult as Android hands it. READ and
+        /// WRITE external storage are one permission group, so one answer is for both.</summary>
+        internal static void Answer(bool allow)
+        {
+            var names = new[] { new StorageRead().Name, new StorageWrite().Name };
+            if (allow) { Directory.CreateDirectory(Phone.DataDir); File.AppendAllLines(GrantsFile, names); }
+            var result = allow ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
+            ActivityStack.Top.OnRequestPermissionsResult(0, names, new[] { result, result });
         }
     }
 }

@@ -77,13 +77,13 @@ namespace Android
             uiThread.Start();
         }
 
-        /// <summary>Waits until nothing is queued, no async void handler runs and nothing was posted for a quiet time.</summary>
+        /// <summary>Waits until nothing is queued, no async void handler runs (but one waiting for a permission answer) and nothing was posted for a quiet time.</summary>
         public static void WaitIdle(int quietMs = 300, int timeoutMs = 120000)
         {
             var start = Environment.TickCount64;
             while (Environment.TickCount64 - start < timeoutMs)
             {
-                if (Volatile.Read(ref busy) == 0 && UiContext.Running == 0 && Environment.TickCount64 - lastPost >= quietMs) return;
+                if (Volatile.Read(ref busy) == 0 && (UiContext.Running == 0 || Xamarin.Essentials.Permissions.Asking) && Environment.TickCount64 - lastPost >= quietMs) return;
                 Thread.Sleep(20);
             }
         }

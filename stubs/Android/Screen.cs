@@ -82,6 +82,7 @@ namespace Android
                     case "deny":
                         Run(() =>
                         {
+                            if (Xamarin.Essentials.Permissions.Asking) { Xamarin.Essentials.Permissions.Answer(verb == "allow"); return; }
                             if (ActivityStack.Pending?.Intent.Action != ActivityStack.ActionManageAllFiles) throw new InvalidOperationException("no access request");
                             AllFilesAccess = verb == "allow";
                             ActivityStack.Answer(Result.Canceled, null);

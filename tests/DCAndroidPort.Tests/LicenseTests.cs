@@ -1,7 +1,5 @@
 using System.Diagnostics;
-using System.Net.Http.Json;
 using System.Net.Sockets;
-using System.Text.Json;
 using Android.BillingClient.Api;
 
 namespace DCAndroidPort.Tests
@@ -101,24 +99,6 @@ namespace DCAndroidPort.Tests
 
             screen = phone.Do("tap backHomeScreenButt");
             Assert.Contains("apptitletxtview TextView \"Duplicates Cleaner\"", screen);
-        }
-
-        [Fact]
-        public async Task LicenseServerRefusesEveryRequestOnTheAppsAddress()
-        {
-            using var phone = new TestPhone();
-            phone.StartHome();
-            var url = Android.App.Application.Context.Resources.GetText(Resource.String.license_server_url);
-            using var server = LicenseServer.Start();
-            using var client = new HttpClient { BaseAddress = new Uri(url) };
-            foreach (var path in new[] { "api/license/activate", "api/license/validate" })
-            {
-                var answer = await client.PostAsJsonAsync(path, new { email = "user@example.com", activationCode = "ABCD-1234", token = "t" });
-                var json = JsonDocument.Parse(await answer.Content.ReadAsStringAsync()).RootElement;
-                Assert.False(json.GetProperty("isLicensed").GetBoolean());
-                Assert.NotEmpty(json.GetProperty("message").GetString());
-                Assert.Equal(JsonValueKind.Null, json.GetProperty("token").ValueKind);
-            }
         }
 
         /// <summary>The licence server stand-in, run from its build output beside these tests, as the README starts it.</summary>

@@ -193,6 +193,9 @@ namespace DCAndroidPort.Tests
             Setting(phone, 2, 3);
             Assert.Equal("a.jpg,a.jpg b.jpg,b.jpg", Names(Scan(phone, 0)));
             Setting(phone, 2, 2);
+            Assert.Contains("system: choose a folder", phone.Act("tap home_options_rcv 0"));
+            Assert.Contains("== HomeScreenActivity ==", phone.Act("back"));
+            Assert.Contains("error: no picker is open", phone.Do("pick " + phone.Storage));
             foreach (var (folder, found) in new[] { (phone.Storage + "/DCIM", "b.jpg,b.jpg"), (sd + "/DCIM", "t.jpg,t.jpg"), (usb + "/Photos", "v.jpg,v.jpg") })
             {
                 Assert.Contains("system: choose a folder", phone.Act("tap home_options_rcv 0"));
@@ -219,9 +222,14 @@ namespace DCAndroidPort.Tests
             phone.Put("DCIM/s.jpg", TestPhone.Bytes(9000, 1), sd);
             var copy = phone.Put("Pictures/s.jpg", TestPhone.Bytes(9000, 1), sd);
             Setting(phone, 2, 1);
-            var screen = phone.Act("tap home_options_rcv 0");
-            Assert.Contains("system: android.permission.READ_EXTERNAL_STORAGE granted", screen);
-            Assert.Contains("system: choose a folder", screen);
+            const string asks = "system: allow dcandroidport.app to access files on the phone?";
+            Assert.Contains(asks, phone.Act("tap home_options_rcv 0"));
+            Assert.Contains(asks, phone.Act("deny"));
+            var screen = phone.Act("deny");
+            Assert.Contains("== HomeScreenActivity ==", screen);
+            Assert.DoesNotContain("system:", screen);
+            Assert.Contains(asks, phone.Act("tap home_options_rcv 0"));
+            Assert.Contains("system: choose a folder", phone.Act("allow"));
             Assert.Contains("title: Select the SD card", phone.Act("pick " + sd + "/DCIM"));
             Assert.Contains("system: choose a folder", phone.Act("dialog positive"));
             Assert.Equal(new[] { "-s.jpg +s.jpg" }, Sets(phone.Act("pick " + sd)));
