@@ -270,10 +270,11 @@ public class ScannerPageActivity : FilesScanner, View.IOnClickListener
              analyzingIndicator.Visibility = ViewStates.Visible;
          });
 
+        this.DupeFilesList.Clear();
+        DupesAdapter?.NotifyDataSetChanged();
+
         await Task.Run(async () =>
         {
-            this.DupeFilesList.Clear();
-
             SortFieldType fieldType = (SortFieldType)e.FieldType;
 
             switch (fieldType)
@@ -1162,6 +1163,7 @@ public class ScannerPageActivity : FilesScanner, View.IOnClickListener
         var OK_BUTTON_LABEL = Resources.GetText(Resource.String.ok_btn_label);
 
         var alert = new Android.App.AlertDialog.Builder(this);
+        alert.SetTitle(msg_title ?? "");
         alert.SetMessage(msg_body ?? "");
         alert.SetPositiveButton(OK_BUTTON_LABEL, (c, ev) =>
         {
@@ -1202,6 +1204,7 @@ public class ScannerPageActivity : FilesScanner, View.IOnClickListener
         {
             Log.Information("Folder belongs to SD Card");
 
+            isCustomFolderInSDCard = true;
             await ProcessCustomFolderInSDCard(uri);
         }
         else
@@ -1682,6 +1685,9 @@ public class ScannerPageActivity : FilesScanner, View.IOnClickListener
 
             foreach (var dir in fileDirs)
             {
+                if (dir is null)
+                    continue;
+
                 var path = FileUtility.GetStoragePath(dir.AbsolutePath); // Get storage path
 
                 try

@@ -128,9 +128,8 @@ namespace DCAndroidPort.Adapters
                     string lastModified = Context.Resources.GetText(Resource.String.last_modified);
                     fileViewHolder.Title.Text = fileItem.Name;
                     fileViewHolder.Size.Text = $"{size} ({FileUtility.GetFileSizeInFormat(fileItem.Size)})";
-                    // Shows creation time, not the last write time; a missing file can yield a
-                    // placeholder default date instead of an error.
-                    fileViewHolder.LastModified.Text = $"{lastModified} - ({File.GetCreationTime(fileItem.Path).ToString("MMMM dd, yyyy - hh:mm tt", CultureInfo.InvariantCulture)})";
+                    // A missing file can yield a placeholder default date instead of an error.
+                    fileViewHolder.LastModified.Text = $"{lastModified} - ({File.GetLastWriteTime(fileItem.Path).ToString("MMMM dd, yyyy - hh:mm tt", CultureInfo.InvariantCulture)})";
                     fileViewHolder.FilePath.Text = fileItem.Path ?? "";
 
                     // Only image and video scans load the file itself; the others show a fixed

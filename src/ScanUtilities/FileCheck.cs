@@ -27,8 +27,8 @@ namespace DCAndroidPort.ScanUtilities
                     firstBytes = new byte[4096];
                     await stream.ReadAsync(firstBytes.AsMemory(0, 4096));
 
-                    // Read the last 2KB
-                    stream.Seek(-2048, SeekOrigin.End);
+                    // Read the last 2KB, or the whole file when it is shorter
+                    stream.Seek(-Math.Min(2048, filesize), SeekOrigin.End);
                     lastBytes = new byte[2048];
                     await stream.ReadAsync(lastBytes.AsMemory(0, 2048));
                 }

@@ -181,7 +181,9 @@ namespace DCAndroidPort.ScanUtilities
                 }
 
                 // Grouping runs only once every image is loaded, since it compares all pairs. All
-                // groups are then stored in one call.
+                // groups are then stored in one call, on a list reset so no earlier scan's matches
+                // are stored again.
+                TempDuplicateModels = [];
                 ProcessGroupedSimilarImageFiles();
 
                 ServicesContainer.FileStorageContextService.AddFiles(TempDuplicateModels);
@@ -371,6 +373,7 @@ namespace DCAndroidPort.ScanUtilities
                     imagesDataList.Add(imageDataModel);
                 }
             }
+            file.Dispose();
         }
 
         private void ProcessGroupedSimilarImageFiles()

@@ -180,9 +180,9 @@ namespace DCAndroidPort.Services.ImageOperations
                 newHeight = Math.Max(1, (int)Math.Round(bitmap.Height * ((double)newWidth / bitmap.Width)));
             }
 
-            // Premultiplied RGBA means the stored RGB is already scaled by alpha, so the averages
-            // of semi-transparent pixels come out darker.
-            var resizeInfo = new SKImageInfo(newWidth, newHeight, SKColorType.Rgba8888, SKAlphaType.Premul);
+            // Unpremultiplied RGBA keeps the stored RGB unscaled by alpha, so semi-transparent
+            // pixels are binned and averaged as their own colours.
+            var resizeInfo = new SKImageInfo(newWidth, newHeight, SKColorType.Rgba8888, SKAlphaType.Unpremul);
             using var resized = bitmap.Resize(resizeInfo, SKFilterQuality.Medium)
                                 ?? throw new Exception("Resize returned null");
 
