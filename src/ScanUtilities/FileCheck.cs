@@ -1,4 +1,5 @@
 using Serilog;
+using System.IO.Hashing;
 
 namespace DCAndroidPort.ScanUtilities
 {
@@ -33,8 +34,8 @@ namespace DCAndroidPort.ScanUtilities
                     await stream.ReadAsync(lastBytes.AsMemory(0, 2048));
                 }
 
-                uint firstHash = KHash.CalculateHash(firstBytes, firstBytes.Length, 0);
-                uint lastHash = KHash.CalculateHash(lastBytes, lastBytes.Length, 0);
+                uint firstHash = XxHash32.HashToUInt32(firstBytes);
+                uint lastHash = XxHash32.HashToUInt32(lastBytes);
 
                 // The first hash is doubled so that swapping the two hashes changes the sum.
                 // Everything is added as a long, which cannot overflow for realistic sizes.

@@ -4,6 +4,7 @@ using DCAndroidPort.Contracts.ImageCore;
 using DCAndroidPort.DataLayer;
 using DCAndroidPort.Models;
 using DCAndroidPort.Utilities;
+using System.IO.Hashing;
 
 namespace DCAndroidPort.ScanUtilities
 {
@@ -506,7 +507,7 @@ namespace DCAndroidPort.ScanUtilities
                     // A fresh random GUID is hashed per group, so every group gets its own SimHash
                     // even between separate scans.
                     var simHash = Guid.NewGuid();
-                    var hashnew = KHash.CalculateHash(simHash.ToByteArray());
+                    var hashnew = XxHash32.HashToUInt32(simHash.ToByteArray());
 
                     for (int ix = 0; ix < group.Count; ix++)
                     {
@@ -631,7 +632,7 @@ namespace DCAndroidPort.ScanUtilities
                     if (refinedGroup.Count > 0)
                     {
                         var simHash = Guid.NewGuid();
-                        var uhashnew = KHash.CalculateHash(simHash.ToByteArray());
+                        var uhashnew = XxHash32.HashToUInt32(simHash.ToByteArray());
                         for (int ix = 0; ix < refinedGroup.Count; ix++)
                         {
                             ImageData item = refinedGroup[ix];
