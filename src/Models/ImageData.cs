@@ -16,7 +16,7 @@ namespace DCAndroidPort.Models
         public int BR { get; set; }
 		public double ArchSpiroDelta { get; set; }
 		public double CentreDelta { get; set; }
-		public SKColor CropDelta { get; set; }
+		public SKColor CropColor { get; set; }
 		public string Name { get; set; }
         public string Path { get; set; }
         public long Size { get; set;}

@@ -348,26 +348,26 @@ namespace DCAndroidPort.ScanUtilities
 
                 // The colour measure is taken from the original bitmap before grayscale
                 // conversion. It is used only when second-pass singletons are paired.
-                var color_delta = imageOperationsService.GetCropRectColDelta(bitmap);
-                imageDataModel.CropDelta = color_delta;
+                var crop_color = imageOperationsService.GetCropRectAverageColor(bitmap);
+                imageDataModel.CropColor = crop_color;
 
                 using var image = imageOperationsService.ConvertToGrayScale(bitmap, 100);
                 if (image != null)
                 {
-                    var sector_delvals = imageMathService.GetFiCorRegDeltaPrecision(image);
+                    var region_averages = imageMathService.GetFiveRegionAverages(image);
                     var mpoint_delta = imageMathService.GetMpointDelta(image);
-                    var arkspa_delta = imageMathService.GetArkSPDelta(image);
+                    var arch_spiro_delta = imageMathService.GetArchSpiroDelta(image);
                     var phval = imageMathService.GetPHash(image);
 
                     // Height is taken from the grayscale image, so grouping buckets use the
                     // converted size.
                     imageDataModel.Height = image.Height;
-                    imageDataModel.TL = (int)sector_delvals.TL;
-                    imageDataModel.TR = (int)sector_delvals.TR;
-                    imageDataModel.CentreAVG = (int)sector_delvals.Centre;
-                    imageDataModel.BL = (int)sector_delvals.BL;
-                    imageDataModel.BR = (int)sector_delvals.BR;
-                    imageDataModel.ArchSpiroDelta = arkspa_delta;
+                    imageDataModel.TL = (int)region_averages.TL;
+                    imageDataModel.TR = (int)region_averages.TR;
+                    imageDataModel.CentreAVG = (int)region_averages.Centre;
+                    imageDataModel.BL = (int)region_averages.BL;
+                    imageDataModel.BR = (int)region_averages.BR;
+                    imageDataModel.ArchSpiroDelta = arch_spiro_delta;
                     imageDataModel.CentreDelta = mpoint_delta;
                     imageDataModel.PHash = phval;
 
@@ -445,10 +445,10 @@ namespace DCAndroidPort.ScanUtilities
                         var B = items[j];
 
                         int criteriaMet = 0;
-                        var phash1 = math.GetHammingDistance(A.PHash, B.PHash);
+                        var phashDistance = math.GetHammingDistance(A.PHash, B.PHash);
 
                         // The pHash limit here is fixed at 12 and is not taken from tol.
-                        if (phash1 <= 12) criteriaMet++;
+                        if (phashDistance <= 12) criteriaMet++;
                         if (Math.Abs(A.CentreAVG - B.CentreAVG) <= tol) criteriaMet++;
                         if (Math.Abs(A.TL - B.TL) <= tol) criteriaMet++;
                         if (Math.Abs(A.TR - B.TR) <= tol) criteriaMet++;
@@ -463,7 +463,7 @@ namespace DCAndroidPort.ScanUtilities
                             adj[i].Add(j);
                             adj[j].Add(i);
                         }
-                        else if (phash1 <= 5)
+                        else if (phashDistance <= 5)
                         {
                             adj[i].Add(j);
                             adj[j].Add(i);
@@ -534,15 +534,15 @@ namespace DCAndroidPort.ScanUtilities
             var source = samples.ToList();
             if (source.Count == 0) return [];
 
-            var queue1groups = GroupByPhaseOne(source, tol, rmsTol);//initial unrefined groups
-            if (queue1groups.Count == 0) return queue1groups;
+            var phaseOneGroups = GroupByPhaseOne(source, tol, rmsTol);//initial unrefined groups
+            if (phaseOneGroups.Count == 0) return phaseOneGroups;
 
             var allGroups = new List<List<ImageData>>();
             // Paths are compared ignoring case. A null path is treated as an empty string, so
             // every null-path image maps to the same key.
             var singletonFilePaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-            foreach (var group in queue1groups)
+            foreach (var group in phaseOneGroups)
             {
                 if (group.Count == 1)
                 {
@@ -581,14 +581,14 @@ namespace DCAndroidPort.ScanUtilities
                         var A = colorGroup[i];
                         var B = colorGroup[j];
 
-                        var color_delta = math.GetCropChromaDelta(A.CropDelta, B.CropDelta);
+                        var color_delta = math.GetCropChromaDelta(A.CropColor, B.CropColor);
 
-                        var phash1 = math.GetHammingDistance(A.PHash, B.PHash);
+                        var phashDistance = math.GetHammingDistance(A.PHash, B.PHash);
 
-                        bool criteriaMet = color_delta <= 2;
-                        bool criteriaMet1 = phash1 <= 12;
+                        bool colorCriteriaMet = color_delta <= 2;
+                        bool phashCriteriaMet = phashDistance <= 12;
 
-                        if (criteriaMet && criteriaMet1)
+                        if (colorCriteriaMet && phashCriteriaMet)
                         {
                             adj[i].Add(j);
                             adj[j].Add(i);
@@ -632,11 +632,11 @@ namespace DCAndroidPort.ScanUtilities
                     if (refinedGroup.Count > 0)
                     {
                         var simHash = Guid.NewGuid();
-                        var uhashnew = XxHash32.HashToUInt32(simHash.ToByteArray());
+                        var hashnew = XxHash32.HashToUInt32(simHash.ToByteArray());
                         for (int ix = 0; ix < refinedGroup.Count; ix++)
                         {
                             ImageData item = refinedGroup[ix];
-                            item.SimHash = uhashnew;
+                            item.SimHash = hashnew;
                         }
                         allGroups.Add(refinedGroup);
                     }
@@ -674,13 +674,13 @@ namespace DCAndroidPort.ScanUtilities
             if (globalIndex == 0)
                 return [];
 
-            List<List<ImageData>> result1 = new(byHeight.Count);
+            List<List<ImageData>> result = new(byHeight.Count);
 
             foreach (var kv in byHeight.OrderBy(k => k.Value.firstSeenIndex))
             {
-                result1.Add(kv.Value.items);
+                result.Add(kv.Value.items);
             }
-            return result1;
+            return result;
         }
 
         private void ProcessFileByName(Java.IO.File current_file, long file_size)

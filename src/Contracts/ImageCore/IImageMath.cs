@@ -4,10 +4,10 @@ namespace DCAndroidPort.Contracts.ImageCore
 {
     internal interface IImageMath
     {
-        (double TL, double TR, double Centre, double BL, double BR) GetFiCorRegDeltaPrecision(SKBitmap gray, int windowSize = 10);
+        (double TL, double TR, double Centre, double BL, double BR) GetFiveRegionAverages(SKBitmap gray, int windowSize = 10);
         double GetMpointDelta(SKBitmap gray);
         double[] GetCoeffsDCT1D(double[] data);
-        double GetArkSPDelta(SKBitmap gray);
+        double GetArchSpiroDelta(SKBitmap gray);
         /// <summary>
         /// Perceptual hash: a DCT over a dctSize image, keeping the top-left reducedSize block; 8×8
         /// gives exactly the 64 bits of a ulong.

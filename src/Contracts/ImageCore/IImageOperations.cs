@@ -25,6 +25,6 @@ namespace DCAndroidPort.Contracts.ImageCore
             int quantBits = 4,
             byte alphaThreshold = 8);
 
-        SKColor GetCropRectColDelta(SKBitmap bitmap);
+        SKColor GetCropRectAverageColor(SKBitmap bitmap);
     }
 }

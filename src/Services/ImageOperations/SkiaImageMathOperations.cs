@@ -8,19 +8,16 @@ namespace DCAndroidPort.Services.ImageOperations;
 
 internal class SkiaImageMathOperations : IImageMath
 {
-    private const double PI = 3.141592653589793;
-
-
     /// <summary>
     /// Samples brightness along a spiral from the image centre, takes its DCT, and returns the
     /// rounded RMS of the coefficients. With the orthonormal DCT this equals the RMS of the samples
     /// themselves.
     /// </summary>
-    public double GetArkSPDelta(SKBitmap gray)
+    public double GetArchSpiroDelta(SKBitmap gray)
     {
         var points = GetArchSpiroDeltaPoints(gray, r0:2.0, growthPerRadian:2.0, dTheta:0.3);
-        var ssSv = Array.ConvertAll(GetArchSpiroDeltaValues(gray, points), b => (double)b);
-        var coeffs = GetCoeffsDCT1D(ssSv);
+        var spiralValues = Array.ConvertAll(GetArchSpiroDeltaValues(gray, points), b => (double)b);
+        var coeffs = GetCoeffsDCT1D(spiralValues);
         // An empty spiral gives an empty array, and Average then throws InvalidOperationException.
         return (Math.Round(Math.Sqrt(coeffs.Select(x => x * x).Average())));
     }
@@ -41,7 +38,7 @@ internal class SkiaImageMathOperations : IImageMath
         for (var k = 0; k < len; k++)
         {
             var sum = 0.0;
-            var factorBase = PI / len * k; // precompute
+            var factorBase = Math.PI / len * k; // precompute
             for (var n = 0; n < len; n++)
                 sum += data[n] * Math.Cos((n + 0.5) * factorBase);
 
@@ -56,7 +53,7 @@ internal class SkiaImageMathOperations : IImageMath
     /// Windows shrink to the image size, so a 4x4 image with windowSize 10 averages all 16 pixels
     /// five times.
     /// </summary>
-    public unsafe (double TL, double TR, double Centre, double BL, double BR) GetFiCorRegDeltaPrecision(
+    public unsafe (double TL, double TR, double Centre, double BL, double BR) GetFiveRegionAverages(
         SKBitmap gray, int windowSize = 10)
     {
         // Average region using pointer arithmetic (unsafe)
@@ -173,8 +170,8 @@ internal class SkiaImageMathOperations : IImageMath
 
         // Prepare cosine tables
         var dct = new double[dctSize, dctSize];
-        var inv2N = 2.0 * dctSize;
-        var factor = Math.PI / inv2N;
+        var twoN = 2.0 * dctSize;
+        var factor = Math.PI / twoN;
 
         // Precompute cos tables for u and v
         var cosRow = new double[dctSize, dctSize]; // cos((2x+1) * u * factor)
@@ -237,10 +234,10 @@ internal class SkiaImageMathOperations : IImageMath
     /// </summary>
     public double GetCropChromaDelta(SKColor c1, SKColor c2)
     {
-        var (_, a1, b1loc) = RgbToNormalize(c1);
-        var (_, a2, b2loc) = RgbToNormalize(c2);
+        var (_, a1, b1) = RgbToLab(c1);
+        var (_, a2, b2) = RgbToLab(c2);
         var da = a1 - a2;
-        var db = b1loc - b2loc;
+        var db = b1 - b2;
         return Math.Sqrt(da * da + db * db);
     }
 
@@ -284,7 +281,7 @@ internal class SkiaImageMathOperations : IImageMath
         double centerY = height / 2;
 
         // This is only a capacity hint for one turn. The list grows as needed.
-        var capacity = (int)Math.Ceiling((2d * PI) / dTheta) + 1;
+        var capacity = (int)Math.Ceiling((2d * Math.PI) / dTheta) + 1;
         var points = new List<(int X, int Y)>(capacity);
         int lastX = int.MinValue, lastY = int.MinValue; // sentinel
 
@@ -409,7 +406,7 @@ internal class SkiaImageMathOperations : IImageMath
     /// sRGB to CIE L*a*b* with a D65 white point. It linearises the gamma, converts to XYZ, then
     /// applies the cube-root curve.
     /// </summary>
-    private (double L, double A, double B) RgbToNormalize(SKColor c)
+    private (double L, double A, double B) RgbToLab(SKColor c)
     {
         const double xn = 0.950470;
         const double yn = 1.0;

@@ -59,7 +59,7 @@ namespace DCAndroidPort.Services.ImageOperations
         /// Averages RGB over the middle third of the image in both directions and ignores alpha.
         /// Returns SKColor.Empty for a null bitmap or one too small to have a centre region.
         /// </summary>
-        public SKColor GetCropRectColDelta(SKBitmap bitmap)
+        public SKColor GetCropRectAverageColor(SKBitmap bitmap)
         {
             if (bitmap == null) return SKColor.Empty;
 
