@@ -285,8 +285,8 @@ public class HomeScreenActivity : AppCompatActivity
     {
         string dialogTitle = Resources.GetText(Resource.String.upgrade_confirm_dialog_title) ?? "";
         string dialogMessage = Resources.GetText(Resource.String.upgrade_confirm_dialog_message) ?? "";
-        string isPremiumStr = Resources.GetText(Resource.String.upgrade_confirm_dialog_yes_loudly) ?? "";
-        string isActivationStr = Resources.GetText(Resource.String.activate_license_title) ?? "";;
+        string upgradeButtonLabel = Resources.GetText(Resource.String.upgrade_confirm_dialog_yes_loudly) ?? "";
+        string activateButtonLabel = Resources.GetText(Resource.String.activate_license_title) ?? "";
  
         AlertDialog upgrade_confirmation_dialog = new AlertDialog.Builder(this).Create();
         upgrade_confirmation_dialog.SetTitle(dialogTitle ?? "");
@@ -295,13 +295,13 @@ public class HomeScreenActivity : AppCompatActivity
 
         // Goes through SafeShowDialog because the fragment dialog fails if state is already saved
         // or it is already added.
-        upgrade_confirmation_dialog.SetButton(isPremiumStr ?? "", (senderAlert, args) =>
+        upgrade_confirmation_dialog.SetButton(upgradeButtonLabel ?? "", (senderAlert, args) =>
         {
             upgrade_confirmation_dialog.Dismiss();
             SafeShowDialog(UpgradeDialog, "UpgradeDialog");
         });
 
-         upgrade_confirmation_dialog.SetButton2(isActivationStr ?? "", (senderAlert,args) => {
+         upgrade_confirmation_dialog.SetButton2(activateButtonLabel ?? "", (senderAlert,args) => {
                 Intent intent = new(this, typeof(LicenseActivationActivity));
                 StartActivity(intent);
             });

@@ -1001,7 +1001,7 @@ public class ScannerPageActivity : FilesScanner, View.IOnClickListener
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            if (requestCode == 9 && Android.OS.Environment.IsExternalStorageManager)
+            if (requestCode == MANAGE_ALL_FILES_PERMISSION_ID && Android.OS.Environment.IsExternalStorageManager)
             {
                 this.InitializeCoreData();
 
@@ -1886,7 +1886,6 @@ public class ScannerPageActivity : FilesScanner, View.IOnClickListener
 
                 ext = new string(Path.GetExtension(dupeItemSelected.Name)
                     .Where(x => x != '.')
-                    .Select(x => x)
                     .ToArray());
 
                 string mimeType = MimeTypeMap.Singleton?.GetMimeTypeFromExtension(ext.ToLowerInvariant());

@@ -195,7 +195,7 @@ namespace DCAndroidPort.DataLayer
 
 
 
-        #region NEW STORAGE CHANGES
+        #region STORAGE SELECTION
 
         public enum StorageSelection
         {
@@ -283,9 +283,9 @@ namespace DCAndroidPort.DataLayer
 
             }
         }
-        #endregion NEW STORAGE CHANGES
+        #endregion STORAGE SELECTION
 
-        #region SORTING ORDER CHANGES
+        #region DUPLICATES AUTO SELECTION
 
         public enum DuplicatesAutoSelection
         {
@@ -328,9 +328,9 @@ namespace DCAndroidPort.DataLayer
                 }
             }
         }
-        #endregion SORTING ORDER CHANGES
+        #endregion DUPLICATES AUTO SELECTION
 
-        #region FILE DELETION PROMPT CHANGES
+        #region FILE DELETION PROMPT
 
         public enum FilesDeletionPrompt
         {
@@ -375,7 +375,7 @@ namespace DCAndroidPort.DataLayer
         }
 
 
-        #endregion FILE DELETION PROMPT CHANGES
+        #endregion FILE DELETION PROMPT
 
         #region SCAN ALGORITHM TYPE
 
@@ -472,15 +472,14 @@ namespace DCAndroidPort.DataLayer
                 // The first access to DeletionSuccessCount seeds "0" and then this write replaces
                 // it. Both are applied asynchronously in the order they were queued.
                 var prefEditor = DeletionSuccessCount.Edit();
-                var tempVal = value.ToString();
-                prefEditor.PutString("DeletionSuccessCountSetting", tempVal);
+                prefEditor.PutString("DeletionSuccessCountSetting", value.ToString());
                 prefEditor.Apply();
             }
         }
 
         #endregion DELETION REVIEW THRESHOLD
 
-        #region TASK MANAGER - ingore rate me
+        #region RATING AND FIRST LAUNCH
 
         static string isRatingGiven;
         /// <summary>
@@ -514,13 +513,13 @@ namespace DCAndroidPort.DataLayer
             set
             {
                 firstLaunch = value;
-                var tempVar = IsFirstTime.Edit();
-                tempVar.PutString("IsFirstTimeSetting", firstLaunch);
-                tempVar.Apply();
+                var prefEditor = IsFirstTime.Edit();
+                prefEditor.PutString("IsFirstTimeSetting", firstLaunch);
+                prefEditor.Apply();
             }
         }
 
-        #endregion TASK MANAGER - ingore rate me
+        #endregion RATING AND FIRST LAUNCH
 
     }
 }

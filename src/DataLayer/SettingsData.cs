@@ -70,7 +70,7 @@ namespace DCAndroidPort.DataLayer
 
         #endregion Scan Type Preferences
 
-        #region Selection Sorting Preferences
+        #region Duplicates Auto Selection Preferences
 
         static ISharedPreferences dupesselectionpreference;
         protected static ISharedPreferences DupesSelectionPreference
@@ -94,7 +94,7 @@ namespace DCAndroidPort.DataLayer
             }
         }
 
-        #endregion Selection Sorting Preferences
+        #endregion Duplicates Auto Selection Preferences
 
         #region File Deletion Prompt Preferences
 
@@ -119,7 +119,7 @@ namespace DCAndroidPort.DataLayer
             }
         }
 
-        #endregion File Deletion Preferences
+        #endregion File Deletion Prompt Preferences
 
         #region Deletion Success Count
         static ISharedPreferences deletionSuccessCount;
@@ -182,9 +182,9 @@ namespace DCAndroidPort.DataLayer
                     // Only the setter path uses this handle, so its "yes" seed is overwritten by
                     // the value being set.
                     IsFirstTime = Android.App.Application.Context.GetSharedPreferences("IsFirstTimeStore", FileCreationMode.Private);
-                    var ratingGivenEditor = IsFirstTime.Edit();
-                    ratingGivenEditor.PutString("IsFirstTimeSetting", "yes");
-                    ratingGivenEditor.Apply();
+                    var firstTimeEditor = IsFirstTime.Edit();
+                    firstTimeEditor.PutString("IsFirstTimeSetting", "yes");
+                    firstTimeEditor.Apply();
                 }
 
                 return isFirstTime;

@@ -104,7 +104,7 @@ namespace DCAndroidPort.Fragments
 					}
 					// Persists the whole list after every valid save, replacing the previously
 					// stored string.
-					CommonPageData.CustomExtensionsData = FileUtility.ExtensionsToStringConverter(ExtensionsAdapter.Items.Select(x => x));
+					CommonPageData.CustomExtensionsData = FileUtility.ExtensionsToStringConverter(ExtensionsAdapter.Items);
 					editText.Text = string.Empty;
 					errorTextBlock.Text = string.Empty;
 				}
