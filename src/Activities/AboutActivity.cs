@@ -147,7 +147,7 @@ namespace DCAndroidPort.Activities
 
             appNameTextView.Text = CommonPageData.IsAnyLicensePurchased ? "Duplicates Cleaner Prime" : "Duplicates Cleaner";
 
-            var tempList = new List<BenefitsModel>();
+            var benefitsList = new List<BenefitsModel>();
             var benefitsArr = Resources.GetStringArray(Resource.Array.Benefits);
             foreach (var benefit in benefitsArr)
             {
@@ -157,10 +157,10 @@ namespace DCAndroidPort.Activities
                     Title = benefit
                 };
 
-                tempList.Add(item);
+                benefitsList.Add(item);
             }
 
-            UpgradeDialog = new UpgradeDialogFragment(tempList);
+            UpgradeDialog = new UpgradeDialogFragment(benefitsList);
         }
 
         private void AboutOptionsAdapter_ItemClick(object sender, AboutOptionsAdapter.AboutOptionsAdapterClickEventArgs e)

@@ -50,14 +50,14 @@ namespace DCAndroidPort.Adapters
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
-            if (holder is AboutOptionsViewHolder productViewHolder)
+            if (holder is AboutOptionsViewHolder optionViewHolder)
             {
                 var item = AboutOptionsList[position];
                 if (item != null)
                 {
-                    productViewHolder.OptionImg.SetImageResource(item.MainImage);
-                    productViewHolder.ArrowImg.SetImageResource(item.ArrowImage);
-                    productViewHolder.OptionText.Text = item.Title;
+                    optionViewHolder.OptionImg.SetImageResource(item.MainImage);
+                    optionViewHolder.ArrowImg.SetImageResource(item.ArrowImage);
+                    optionViewHolder.OptionText.Text = item.Title;
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace DCAndroidPort.Adapters
         {
             Items.RemoveAt(args.Position);
             NotifyItemRemoved(args.Position);
-            CommonPageData.CustomExtensionsData = FileUtility.ExtensionsToStringConverter(Items.Select(x => x));
+            CommonPageData.CustomExtensionsData = FileUtility.ExtensionsToStringConverter(Items);
         }
     }
 }
